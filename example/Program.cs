@@ -20,9 +20,11 @@ public static class Game {
 	private static readonly Dictionary<string, Action> clicks = new Dictionary<string, Action> {
 		["start"] = () => UI.instance.StartGame(),
 		["restart"] = () => UI.instance.Restart(),
-		["shop"] = () => Object.FindObjectsOfType<PurchaseManager>()[0].Open(),
-		["close"] = () => Object.FindObjectsOfType<PurchaseManager>()[0].Close(),
+		["shop"] = () => Shop.Open(),
+		["close"] = () => Shop.Close(),
 	};
+
+	private static PurchaseManager Shop => Object.FindObjectsOfType<PurchaseManager>()[0];
 
 	public static void Main() {
 		Load();
@@ -87,7 +89,7 @@ public static class Game {
 	private static string Show() {
 		var ui = UI.instance;
 		var camera = Camera.main;
-		var shop = Object.FindObjectsOfType<PurchaseManager>()[0];
+		var shop = Shop;
 		var text = new StringBuilder();
 		text.AppendLine($"scene {scene}: start panel {Shown(ui.startUI)}, game-over panel {Shown(ui.gameOverUI)}, label {ui.gameOverLabel.sprite?.name ?? "none"}");
 		text.AppendLine("board: " + string.Join(", ", Rows(ui.scoreHolder)));
