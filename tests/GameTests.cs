@@ -24,6 +24,14 @@ public class GameTests {
 	private static Stranger Rival(string name) => Object.FindObjectsOfType<Stranger>().First(s => s.gameObject.name == name);
 	private static void Place(Component c, float x, float z, float y = 0) => c.transform.position = new Vector3(x, y, z);
 
+	/// <summary>Starts the round, waits out the first second and puts Rival1 at (x, 0, z), the hero at the origin.</summary>
+	private static Stranger StartWithRival1At(float x, float z) {
+		Do("click start", "wait 1");
+		var rival = Rival("Rival1");
+		Place(rival, x, z);
+		return rival;
+	}
+
 	private static void Do(params string[] commands) {
 		foreach (var command in commands) Assert.Equal("", Game.Run(command));
 	}
@@ -70,9 +78,7 @@ public class GameTests {
 
 	[Fact]
 	public void ADoubleTapLiftsARivalTheNextThrowsItAndItWalksAgain() {
-		Do("click start", "wait 1");
-		var rival = Rival("Rival1");
-		Place(rival, 0, 2);
+		var rival = StartWithRival1At(0, 2);
 		Do("tap", "tap", "wait 0.1");
 		Assert.Equal(Hero.liftPoint, rival.transform.parent);
 		Assert.Equal(Hero.liftPoint.position, rival.transform.position);
@@ -200,9 +206,7 @@ public class GameTests {
 
 	[Fact]
 	public void SingleTapsAndADoubleTapInsideTheCooldownGrabNobody() {
-		Do("click start", "wait 1");
-		var rival = Rival("Rival1");
-		Place(rival, 0, 2);
+		var rival = StartWithRival1At(0, 2);
 		Do("tap", "wait 0.3", "tap");
 		Assert.Null(Hero.pickingObject);
 		Do("tap");
@@ -214,8 +218,7 @@ public class GameTests {
 
 	[Fact]
 	public void ARivalGrabsNoBodyThatIsCarryingOrCarried() {
-		Do("click start", "wait 1");
-		Place(Rival("Rival1"), 0, 2);
+		StartWithRival1At(0, 2);
 		Do("tap", "tap");
 		Place(Rival("Rival2"), 0.5f, 0);
 		Do("wait 0.2");
@@ -223,9 +226,7 @@ public class GameTests {
 		Assert.Null(Hero.transform.parent);
 
 		Game.Load();
-		Do("click start", "wait 1");
-		var carrier = Rival("Rival1");
-		Place(carrier, 0, 1);
+		var carrier = StartWithRival1At(0, 1);
 		Do("wait 0.1");
 		Place(Rival("Rival2"), 0.5f, 1, 2.5f);
 		Do("wait 0.02");
@@ -235,9 +236,7 @@ public class GameTests {
 
 	[Fact]
 	public void ADrowningAfterTheThrownBodyWokeCreditsNobody() {
-		Do("click start", "wait 1");
-		var rival = Rival("Rival1");
-		Place(rival, 0, 2);
+		var rival = StartWithRival1At(0, 2);
 		Do("tap", "tap", "tap", "wait 2");
 		Assert.True(rival.navMeshAgent.enabled);
 		Place(rival, 30, 0);
@@ -248,8 +247,7 @@ public class GameTests {
 
 	[Fact]
 	public void TheHeroDoesNotGrowWhileCarriedOrFlying() {
-		Do("click start", "wait 1");
-		Place(Rival("Rival1"), 0, 1);
+		StartWithRival1At(0, 1);
 		Do("wait 0.1");
 		Hero.OnMortal();
 		Do("wait 1.2");
