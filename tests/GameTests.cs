@@ -78,7 +78,9 @@ public class GameTests {
 
 	[Fact]
 	public void ADoubleTapLiftsARivalTheNextThrowsItAndItWalksAgain() {
-		var rival = StartWithRival1At(0, 2);
+		var rival = StartWithRival1At(0, 12);
+		Do("tap", "tap", "wait 0.6");
+		Place(rival, 0, 2);
 		Do("tap", "tap", "wait 0.1");
 		Assert.Equal(Hero.liftPoint, rival.transform.parent);
 		Assert.Equal(Hero.liftPoint.position, rival.transform.position);
@@ -119,7 +121,7 @@ public class GameTests {
 		Do("click start", "wait 1");
 		Place(Hero, 0, 15);
 		Place(Rival("Rival1"), 0, 17);
-		Do("tap", "tap", "tap", "tap", "wait 1.5");
+		Do("tap", "tap", "tap", "tap", "wait 2.5");
 		Assert.Equal(2, Object.FindObjectsOfType<Stranger>().Length);
 		Assert.Equal(2, UI.instance.currentMob);
 		Assert.Equal(1, Hero.score);
@@ -166,13 +168,15 @@ public class GameTests {
 	[Fact]
 	public void RestartLoadsAListedSceneWithANewPausedRound() {
 		var old = UI.instance;
+		var build = Host.sceneBuilder;
+		Host.sceneBuilder = s => { build(s); Game.Field(UI.instance, "usernameList").SetValue(UI.instance, new List<string> { "Mia", "Leo", "Ava" }); };
 		Do("click start", "click restart");
 		Assert.Contains(output.ToString().Split(' ', '\n')[1], old.scenesList);
 		Assert.NotSame(old, UI.instance);
 		Assert.Single(Object.FindObjectsOfType<Player>());
 		Assert.Equal(0, Time.timeScale);
 		Assert.True(UI.instance.startUI.activeSelf);
-		Assert.Equal(4, UI.instance.scoreHolder.childCount);
+		Assert.Equal(new[] { "Ava", "Leo", "Mia" }, Rows(UI.instance.scoreHolder).Skip(1).Select(r => r.username.text).OrderBy(n => n));
 	}
 
 	[Fact]
@@ -189,6 +193,8 @@ public class GameTests {
 		Do("wait 0.2");
 		Assert.Equal(Vector3.zero, shop.transform.localScale);
 		Assert.False(shop.root.activeSelf);
+		Do("click shop");
+		Assert.Equal(Vector3.one, shop.transform.localScale);
 	}
 
 	[Fact]
@@ -217,13 +223,17 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void ARivalGrabsNoBodyThatIsCarryingOrCarried() {
+	public void NobodyGrabsABodyThatIsCarryingOrCarried() {
 		StartWithRival1At(0, 2);
 		Do("tap", "tap");
 		Place(Rival("Rival2"), 0.5f, 0);
 		Do("wait 0.2");
 		Assert.Null(Rival("Rival2").pickingObject);
 		Assert.Null(Hero.transform.parent);
+		Do("wait 0.3", "tap", "tap", "wait 1");
+		Place(Rival("Rival2"), 0.5f, 0);
+		Do("wait 0.1");
+		Assert.Equal(Rival("Rival2").liftPoint, Hero.transform.parent);
 
 		Game.Load();
 		var carrier = StartWithRival1At(0, 1);
@@ -232,6 +242,14 @@ public class GameTests {
 		Do("wait 0.02");
 		Assert.Null(Rival("Rival2").pickingObject);
 		Assert.Equal(carrier.liftPoint, Hero.transform.parent);
+
+		Game.Load();
+		StartWithRival1At(0, 10);
+		Place(Rival("Rival2"), 0.5f, 10);
+		Do("wait 0.1");
+		Place(Hero, 0, 8);
+		Do("tap", "tap");
+		Assert.Null(Hero.pickingObject);
 	}
 
 	[Fact]

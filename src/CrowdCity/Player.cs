@@ -222,7 +222,7 @@ namespace CrowdCity {
 
 		/// <summary>
 		/// Reached after 0.25 s of ground contact while Flying. It clears lifting, so a later
-		/// drowning credits nobody.
+		/// drowning credits nobody and the flip is not started again.
 		/// </summary>
 		private void WakeUp() {
 			Animator.enabled = true;
@@ -254,7 +254,7 @@ namespace CrowdCity {
 
 		void OnCollisionStay(Collision col) {
 			if (col.gameObject.CompareTag("Ground")) {
-				if (state == State.Flying) {
+				if (state == State.Flying && lifting != null) {
 					stayedTime += Time.deltaTime;
 					if (stayedTime >= 0.25f) {
 						WakeUp();
@@ -281,7 +281,7 @@ namespace CrowdCity {
 
 		/// <summary>
 		/// A grab needs two taps within 0.25 s and at least 0.5 s since the last attack. A double
-		/// tap while already holding someone throws them.
+		/// tap while already holding someone throws them. Only a free body is grabbed.
 		/// </summary>
 		void AttackCommand() {
 			if (state == State.Flying) {
@@ -313,12 +313,15 @@ namespace CrowdCity {
 										continue;
 									}
 									var iLift = col.gameObject.GetComponent<ILiftable>();
-									if (iLift != null) {
+									if (iLift != null && iLift.rootBone.transform.parent == null && iLift.pickingObject == null) {
 										iLift.BeLift(this);
 										Lift(iLift);
 									}
 									break;
 								}
+							}
+							if (pickingObject == null) {
+								Animator.SetBool("Attacking", false);
 							}
 						} else if (Animator.GetBool("Picking") && pickingObject != null) {
 							Throw();

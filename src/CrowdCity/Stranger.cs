@@ -141,11 +141,11 @@ namespace CrowdCity {
 		}
 
 		/// <summary>
-		/// A disabled agent means carried or thrown. 0.25 s of ground contact wakes the rival.
+		/// A disabled agent means carried or thrown. 0.25 s of ground contact wakes the rival, once.
 		/// </summary>
 		void OnCollisionStay(Collision col) {
 			if (col.gameObject.CompareTag("Ground")) {
-				if (!navMeshAgent.enabled) {
+				if (!navMeshAgent.enabled && lifting != null) {
 					stayedTime += Time.deltaTime;
 					if (stayedTime >= 0.25f) {
 						WakeUp();
@@ -191,6 +191,9 @@ namespace CrowdCity {
 						}
 						break;
 					}
+				}
+				if (pickingObject == null) {
+					Animator.SetBool("Attacking", false);
 				}
 			}
 		}

@@ -75,7 +75,9 @@ namespace CrowdCity {
                 var rand = Random.Range(0, usernameList.Count);
                 reg.CreateItem(i == 0 ? "YOU" : usernameList[rand], iScoreables[i]);
                 goReg.CreateItem(i == 0 ? "YOU" : usernameList[rand], iScoreables[i]);
-                usernameList.RemoveAt(rand);
+                if (i > 0) {
+                    usernameList.RemoveAt(rand);
+                }
                 scoreItems.Add(reg);
                 goScoreItems.Add(goReg);
             }

@@ -19,6 +19,7 @@ namespace DI {
         [SerializeField]
         private List<PurchaseData> purchaseDatas;
 
+        [System.Serializable]
         public class PurchaseData {
             public string description;
             public Sprite render;
@@ -40,6 +41,7 @@ namespace DI {
         }
 
         public void Open() {
+            transform.localScale = Vector3.one;
             root.SetActive(true);
         }
 
