@@ -209,13 +209,13 @@ namespace CrowdCity {
 		/// 15. Unparenting frees the body from the carrier.
 		/// </summary>
 		public void BeThrow() {
-			var throwDeg = lifting.rootBone.transform.forward;
+			var throwDirection = lifting.rootBone.transform.forward;
 			Animator.enabled = true;
 			Body.constraints = RigidbodyConstraints.None;
 			state = State.Flying;
 			transform.parent = null;
 
-			var velocity = throwDeg * 15f;
+			var velocity = throwDirection * 15f;
 			velocity.y = 0;
 			Body.velocity = velocity;
 		}

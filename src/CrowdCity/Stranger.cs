@@ -92,7 +92,7 @@ namespace CrowdCity {
 		}
 
 		public void BeThrow() {
-			var throwDeg = lifting.rootBone.transform.forward;
+			var throwDirection = lifting.rootBone.transform.forward;
 			Animator.enabled = true;
 			Body.constraints = RigidbodyConstraints.None;
 			// The agent stays disabled after the throw. That disabled agent is what
@@ -100,7 +100,7 @@ namespace CrowdCity {
 			stopAction = false;
 			transform.parent = null;
 
-			var velocity = throwDeg * 15f;
+			var velocity = throwDirection * 15f;
 			velocity.y = 0;
 			Body.velocity = velocity;
 		}
