@@ -10,7 +10,6 @@ namespace UnityEngine.AI {
 		public float speed = 3.5f;
 		public float angularSpeed = 120;
 		private Vector3? destination;
-		public Vector3 nextPosition { get; private set; }
 
 		public bool SetDestination(Vector3 target) {
 			destination = target;
@@ -24,7 +23,6 @@ namespace UnityEngine.AI {
 				transform.forward = way;
 				transform.position += way.normalized * Math.Min(speed * dt, way.magnitude);
 			}
-			nextPosition = transform.position;
 		}
 	}
 

@@ -80,7 +80,6 @@ namespace CrowdCity {
 
                 navMeshAgent.SetDestination(destintaion);
             }
-            var dir = (navMeshAgent.nextPosition - transform.position).normalized;
 
             if (Vector3.Distance(transform.position, destintaion) < 1f) {
                 destintaion = Vector3.zero;
