@@ -219,7 +219,7 @@ namespace CrowdCity {
 
 		public void OnMortal() {
 			score += 1;
-			transform.localScale += Vector3.one * 0.1f;
+			transform.localScale += Vector3.one * Player.SCALE_FACTOR;
 		}
 
 		public void Throw() {
