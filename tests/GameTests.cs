@@ -1,4 +1,4 @@
-// One test a job of ../shared/JOBS.md, then the rules those jobs rest on, all through the example's
+// One test for each part of play, then the rules that play rests on, all through the example's
 // scene, the stand-in's frames and the commands a player types.
 using System.Collections.Generic;
 using System.IO;
